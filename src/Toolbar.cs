@@ -73,6 +73,7 @@ public class Toolbar : UIManager
     /// </summary>
     public void ImportVideo()
     {
+		RecorderWindow.Instance.ImportVideo();
     }
 
 	private IEnumerator PlayThenShare()
@@ -114,7 +115,18 @@ public class Toolbar : UIManager
 
 	public void ShowOSDialog(string title, string message, DialogConfirmedCallback cb)
 	{
-		// Only stores the callback; nothing is shown.
 		m_dialogCB = cb;
+		AndroidDialog.Create(title, message).ActionComplete += HandleDialogComplete;
+	}
+
+	/// <summary>
+	/// Runs the stored callback when the user answers yes.
+	/// </summary>
+	private void HandleDialogComplete(AndroidDialogResult result)
+	{
+		if(result == AndroidDialogResult.YES)
+		{
+			m_dialogCB();
+		}
 	}
 }

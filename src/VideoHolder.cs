@@ -21,12 +21,12 @@ public class VideoHolder : UIState
 
 	public void Play()
 	{
-		// Plays only the file name, not the full path.
-		Handheld.PlayFullScreenMovie(Path.GetFileName(m_vidPath), Color.black, FullScreenMovieControlMode.Full, FullScreenMovieScalingMode.AspectFit);
+		Handheld.PlayFullScreenMovie("file://" + m_vidPath, Color.black, FullScreenMovieControlMode.Full, FullScreenMovieScalingMode.AspectFit);
 	}
 
 	public void Share()
 	{
+		Everyplay.ShowSharingModal();
 	}
 
 	public void DeleteVideo()

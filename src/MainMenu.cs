@@ -1,0 +1,6 @@
+/// <summary>
+/// The main menu screen.
+/// </summary>
+public class MainMenu : UIState
+{
+}
