@@ -43,7 +43,14 @@ public class Host
 			{ "PushPlaybackMenu", t.PushPlaybackMenu },
 			{ "Save", Scene.Settings.Save },
 			{ "PurchaseIap", Scene.Settings.PurchaseIap },
-			{ "PopFromStack", () => t.CurrentState.PopFromStack() },
+			{ "PopFromStack", () =>
+				{
+					if(t.CurrentState != r)
+					{
+						t.CurrentState.PopFromStack();
+					}
+				}
+			},
 			{ "Play", v.Play },
 			{ "Share", v.Share },
 			{ "DeleteVideo", v.DeleteVideo },
@@ -127,25 +134,27 @@ public class Host
 					PrintScreen();
 					break;
 				default:
-					throw new FormatException();
+					Console.WriteLine("Unknown input: " + line);
+					break;
 			}
 		}
-		catch(Exception e) when(e is FormatException || e is IndexOutOfRangeException || e is KeyNotFoundException)
+		catch(Exception e)
 		{
-			Console.WriteLine("Unknown input: " + line);
+			Console.WriteLine("Can't do " + line + ": " + e.Message);
 		}
 	}
 
 	/// <summary>
-	/// Taps the button whose handler is named, unless it is locked, and lets a frame pass.
+	/// Taps the button whose handler is named, unless it is locked or not on screen, and lets a frame pass.
 	/// </summary>
 	private void Tap(string name)
 	{
 		Action handler = m_taps[name];
 		Button button;
-		if(m_buttons.TryGetValue(name, out button) && !button.interactable)
+		Component owner = handler.Target as Component;
+		if(m_buttons.TryGetValue(name, out button) && !button.interactable || owner != null && !owner.gameObject.activeInHierarchy)
 		{
-			Console.WriteLine(button.gameObject.name + " is locked");
+			Console.WriteLine(name + " can't be tapped now");
 			return;
 		}
 		handler();
