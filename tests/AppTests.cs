@@ -11,7 +11,7 @@ using Xunit;
 /// <summary>
 /// The app's jobs, run through the example's scene and input on a new phone folder.
 /// </summary>
-public class AppTests
+public class AppTests : IDisposable
 {
 	private StringWriter m_out = new StringWriter();
 	private string m_dir = Directory.CreateTempSubdirectory().FullName;
@@ -25,6 +25,11 @@ public class AppTests
 		LocalUser.Instance.HasMasterpack = false;
 		Console.SetOut(m_out);
 		Start();
+	}
+
+	public void Dispose()
+	{
+		Directory.Delete(m_dir, true);
 	}
 
 	private void Start()
@@ -89,6 +94,7 @@ public class AppTests
 		Assert.True(Cam().isPlaying);
 		Assert.Equal("Back Camera", Cam().deviceName);
 		Assert.Equal(.5f, m_s.Tv.screenSaturation);
+		Assert.True(m_s.Recorder.Watermark.gameObject.activeSelf);
 		Assert.DoesNotContain("Exception", m_out.ToString());
 		Assert.Equal("Unknown input: fly away\n", Do("fly away"));
 	}
