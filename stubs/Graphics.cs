@@ -234,7 +234,7 @@ namespace UnityEngine
 		/// </summary>
 		public static Camera main
 		{
-			get { return Engine.Objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled); }
+			get { return Engine.Components<Camera>(Engine.Objects.Where(o => o.activeInHierarchy)).FirstOrDefault(c => c.enabled); }
 		}
 
 		/// <summary>
@@ -244,7 +244,7 @@ namespace UnityEngine
 		public void Render()
 		{
 			RenderTexture t = targetTexture;
-			foreach(RawImage image in Engine.Objects.SelectMany(o => o.m_components).OfType<RawImage>().Where(i => i.isActiveAndEnabled && i.texture != null))
+			foreach(RawImage image in Engine.Components<RawImage>(Engine.Objects).Where(i => i.isActiveAndEnabled && i.texture != null))
 			{
 				Rect uv = image.uvRect;
 				for(int i = 0; i < t.m_pixels.Length; ++i)

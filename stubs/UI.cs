@@ -62,7 +62,7 @@ namespace UnityEngine.UI
 			get { return m_isOn; }
 			set
 			{
-				foreach(Toggle other in Engine.Objects.SelectMany(o => o.m_components).OfType<Toggle>().Where(t => value && group != null && t.group == group))
+				foreach(Toggle other in Engine.Components<Toggle>(Engine.Objects).Where(t => value && group != null && t.group == group))
 				{
 					other.m_isOn = false;
 				}
