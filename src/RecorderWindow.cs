@@ -457,6 +457,16 @@ public class RecorderWindow : UIState
 	{
 		Destroy(m_renderTexture);
 		Destroy(m_conversionTexture);
+		if(m_webcamTexture != null)
+		{
+			m_webcamTexture.Stop();
+			Destroy(m_webcamTexture);
+		}
+
+		Everyplay.ReadyForRecording -= HandleReadyForRecording;
+		AndroidNativeUtility.InternalStoragePathLoaded -= HandleInternalStoragePathLoaded;
+		AndroidNativeUtility.ExternalStoragePathLoaded -= HandleExternalStoragePathLoaded;
+		IOSCamera.OnVideoPathPicked -= HandleOnVideoPathPicked;
 	}
 
 	/// <summary>
@@ -814,13 +824,23 @@ public class RecorderWindow : UIState
 			
 			Everyplay.SetMetadata ("date", DateText.text);
 
+			// The mic plays only once StartRecording has started the recording, so only then is there
+			// a movie to copy.
+			bool started = MicSource.isPlaying;
 			MicSource.Stop();
 			// Assumes at least one microphone, the same device StartRecording used.
 			Microphone.End(Microphone.devices[0]);
 
 			m_staticSource.Stop();
 
-            StartCoroutine(CopyVideoToCameraRoll());
+			if(started)
+			{
+				StartCoroutine(CopyVideoToCameraRoll());
+			}
+			else
+			{
+				PlaybackButton.interactable = true;
+			}
 
 			m_recording = false;
 
@@ -887,6 +907,12 @@ public class RecorderWindow : UIState
 		// Gives the microphone a few frames and 0.1 s to start before playing it back.
 		yield return new WaitForSeconds(.1f);
 
+		// A recording stopped during the wait is not started.
+		if(!m_recording)
+		{
+			yield break;
+		}
+
 		//End any other singleton sounds
 		try
 		{
@@ -949,6 +975,8 @@ public class RecorderWindow : UIState
 			catch(Exception e)
 			{
 				Toolbar.ShowOSMessage("Error Saving Movie", e.Message);
+				BelmelorNative.Instance.ResumeAudio();
+				PlaybackButton.interactable = true;
 				yield break;
 			}
 		}

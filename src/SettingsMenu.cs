@@ -16,15 +16,9 @@ public class SettingsMenu : UIState
 	{
         base.OnUnsupressed();
 
-		if (LocalUser.Instance.BlackAndWhite)
-		{
-			BlackAndWhiteOn.isOn = true;
-		}
+		BlackAndWhiteOn.isOn = LocalUser.Instance.BlackAndWhite;
 
-        if (LocalUser.Instance.ShowDateInMovie)
-        {
-            ShowDate.isOn = true;
-        }
+        ShowDate.isOn = LocalUser.Instance.ShowDateInMovie;
 
 		// SelectedSkin and Brightness index the toggle arrays, so both must lie within their
 		// lengths.

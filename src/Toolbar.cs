@@ -78,8 +78,8 @@ public class Toolbar : UIManager
 
 	private IEnumerator PlayThenShare()
 	{
-		// Unlike the copy in RecorderWindow, this stops if no sessions folder exists instead of
-		// waiting.
+		// Unlike the copy in RecorderWindow, this stops if no sessions folder or video exists instead
+		// of waiting.
 		string path = Path.Combine(Application.temporaryCachePath, "sessions");
 		while(!Directory.Exists(path))
 		{
@@ -97,6 +97,10 @@ public class Toolbar : UIManager
 		if(files.Length > 0)
 		{
 			file = files[0];
+		}
+		if(file == string.Empty)
+		{
+			yield break;
 		}
 
 		Handheld.PlayFullScreenMovie("file://" + file, Color.blue);

@@ -112,6 +112,9 @@ public class AppTests : IDisposable
 		Assert.Equal(count + 1, CloudUser.InstanceSDK.Anonymous.RecordedVids);
 		Assert.True(CloudUser.InstanceSDK.Anonymous.Dirty);
 		Assert.Same(m_s.Toolbar.IAPPrefab, m_s.Toolbar.CurrentState);
+		Assert.DoesNotContain("Everyplay: recording", Do("tap PopFromStack", "tap ToggleRecording", "tap ToggleRecording", "wait 0.5"));
+		Assert.False(m_s.Recorder.MicSource.isPlaying);
+		Assert.Single(Movies());
 	}
 
 	[Fact]
@@ -131,6 +134,8 @@ public class AppTests : IDisposable
 	[Fact]
 	public void PlaybackPlaysAndSharesTheLastRecording()
 	{
+		Assert.Equal(string.Empty, Do("tap PushPlaybackMenu", "wait 0.2"));
+		Directory.CreateDirectory(Path.Combine(m_dir, "cache", "sessions"));
 		Assert.Equal(string.Empty, Do("tap PushPlaybackMenu", "wait 0.2"));
 		Do("tap ToggleRecording", "wait 1", "tap ToggleRecording", "wait 1");
 		string movie = Directory.GetFiles(Path.Combine(m_dir, "cache", "sessions"), "*.mp4", SearchOption.AllDirectories).Single();
