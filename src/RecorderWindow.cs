@@ -251,17 +251,17 @@ public class RecorderWindow : UIState
 	/// <summary>
 	/// Handles the OnVideoPathPicked event for IOS.
 	/// </summary>
-	/// <param name="obj">Object.</param>
-	private void HandleOnVideoPathPicked(string obj)
+	/// <param name="path">The picked video's path.</param>
+	private void HandleOnVideoPathPicked(string path)
 	{
 		// An empty path means the picked video could not be resolved to a file on the device.
-		if(obj == string.Empty)
+		if(path == string.Empty)
 		{
 			Toolbar.ShowOSMessage("Bummer!", "We aren't able to play the selected video.\r\n\r\nDue to technical limitations. Only videos physically stored on your device can be imported. Download the video you selected from iCloud and try again.");
 		}
 		else
 		{
-			StartCoroutine(DelayPlayback(obj));
+			StartCoroutine(DelayPlayback(path));
 		}
 	}
 
@@ -335,24 +335,24 @@ public class RecorderWindow : UIState
 	/// <summary>
 	/// Handles the external storage path being loaded.
 	/// </summary>
-	/// <param name="obj">Object.</param>
-	private void HandleExternalStoragePathLoaded(string obj)
+	/// <param name="path">The external storage path.</param>
+	private void HandleExternalStoragePathLoaded(string path)
 	{
 		AndroidNativeUtility.ExternalStoragePathLoaded -= HandleExternalStoragePathLoaded;
-		m_androidStoragePath = obj;
+		m_androidStoragePath = path;
 	}
 
 	/// <summary>
 	/// Handles the internal storage path being loaded.
 	/// </summary>
-	/// <param name="obj">Object.</param>
-	private void HandleInternalStoragePathLoaded(string obj)
+	/// <param name="path">The internal storage path.</param>
+	private void HandleInternalStoragePathLoaded(string path)
 	{
 		AndroidNativeUtility.InternalStoragePathLoaded -= HandleInternalStoragePathLoaded;
 		// The external path has priority; the internal one is only a fallback.
 		if(m_androidStoragePath == string.Empty)
 		{
-			m_androidStoragePath = obj;
+			m_androidStoragePath = path;
 		}
 	}
 
@@ -1138,11 +1138,11 @@ public class RecorderWindow : UIState
 	/// <summary>
 	/// Handles the BelmelorNative video path picked event. - Android only
 	/// </summary>
-	/// <param name="obj">Object.</param>
-	/// <param name="arg2">Arg2.</param>
-	private void HandleBelmelorNativeVideoPathPicked (object obj, EventArgs arg2)
+	/// <param name="path">The picked video's path.</param>
+	/// <param name="args">Empty event arguments.</param>
+	private void HandleBelmelorNativeVideoPathPicked (object path, EventArgs args)
 	{
 		BelmelorNative.Instance.OnVideoPicked -= HandleBelmelorNativeVideoPathPicked;
-		HandleOnVideoPathPicked (obj.ToString ());
+		HandleOnVideoPathPicked (path.ToString ());
 	}
 }
