@@ -81,7 +81,7 @@ public class Toolbar : UIManager
 		// Unlike the copy in RecorderWindow, this stops if no sessions folder or video exists instead
 		// of waiting.
 		string path = Path.Combine(Application.temporaryCachePath, "sessions");
-		while(!Directory.Exists(path))
+		if(!Directory.Exists(path))
 		{
 			yield break;
 		}
