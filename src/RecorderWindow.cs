@@ -497,7 +497,7 @@ public class RecorderWindow : UIState
 	}
 	
 	/// <summary>
-	/// Updates the VF.
+	/// Updates the VFX.
 	/// </summary>
 	private void UpdateVFX()
 	{
@@ -688,7 +688,7 @@ public class RecorderWindow : UIState
 
 		if(LocalUser.Instance.ShowDateInMovie)
 		{
-			DateText.text =  System.DateTime.Now.ToString("hh:mm tt") + "\r\n" + LocalUser.Instance.Date.ToString("MMM. dd yyyy").ToUpper();
+			DateText.text =  DateTime.Now.ToString("hh:mm tt") + "\r\n" + LocalUser.Instance.Date.ToString("MMM. dd yyyy").ToUpper();
 		}
 
 		if(m_isDragging)
@@ -774,7 +774,7 @@ public class RecorderWindow : UIState
 	/// <summary>
 	/// The button to toggle recording
 	/// </summary>
-	/// <param name="toggle"></param>
+	/// <param name="button">The record button.</param>
 	public void ToggleRecording(Button button)
 	{
 		// Starting sets m_recording at once, while StartRecording starts Everyplay a few frames
